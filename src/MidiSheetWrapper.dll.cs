@@ -32,141 +32,159 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    internal static unsafe void* __onexitbegin_app_domain;
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitend_app_domain;
+    internal static unsafe void* __onexitend_app_domain;
     [FixedAddressValueType]
     internal static unsafe void* lockHandle;
     [FixedAddressValueType]
     internal static int lockRefCount;
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ATL.d* ConstructString(ATL.d* p0, char* p1);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ATL.IAtlStringMgr* AfxGetStringManager();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe ATL.o* ConstructStringData(ATL.o* p0, ATL.IAtlStringMgr* p1);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* GetStringBuffer(ATL.o* p0, int p1);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ReleaseStringData(ATL.o* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyString(ATL.d* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* AllocateArray(uint p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void OutputDebugStringA(sbyte* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InitWinApp(CWinApp* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("libc", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FreeArray(void* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("libc", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyWinApp(CWinApp* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe CWinApp* ConstructWinApp(CWinApp* p0, sbyte* p1);
+    [DllImport("winhost", CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InternalDllMain(HINSTANCE__* p0, uint p1, void* p2);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int AfxIsModuleDll();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe HINSTANCE__* AfxGetInstanceHandleHelper();
+    [DllImport("winhost", CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int RawDllMain(HINSTANCE__* p0, uint p1, void* p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _getFiberPtrId();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _amsg_exit(int p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void __security_init_cookie();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void ThrowModuleLoadException(string p0, Exception p1);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    public static void ThrowModuleLoadException(string p0, Exception p1)
+    {
+        throw new Exception(p0, p1);
+    }
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ThrowModuleLoadException(string p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ThrowModuleLoadFailure();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void RegisterDomainUnload(EventHandler p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    public static void ThrowNestedModuleLoadException(Exception p0, Exception p1)
+    {
+        throw new AggregateException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", Array.FindAll(new[] { p0, p1 }, exception => exception != null));
+    }
+    /// <summary>
+    /// Mono raises no DomainUnload for the default domain at exit, so the handler also runs at
+    /// process exit; DomainUnload does its work only once.
+    /// </summary>
+    public static void RegisterDomainUnload(EventHandler p0)
+    {
+        AppDomain.CurrentDomain.DomainUnload += p0;
+        AppDomain.CurrentDomain.ProcessExit += p0;
+    }
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _cexit();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void terminate();
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encode_pointer(void* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _decode_pointer(void* p0);
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encoded_null();
+
+    /// <summary>
+    /// Gives the slot at byte offset 4 a new GCHandle with no target; the ints at 8 and 12 start at 0.
+    /// </summary>
+    internal static unsafe C_MidiSheetWrapper* ConstructWrapper(C_MidiSheetWrapper* wrapper)
+    {
+        AllocateStringHandle((s*)((nint)wrapper + 4));
+        *(int*)((nint)wrapper + 8) = 0;
+        *(int*)((nint)wrapper + 12) = 0;
+        return wrapper;
+    }
 
     /// <summary>
     /// The wrapper keeps a GCHandle in the 32-bit slot at byte offset 4. This frees that handle and
@@ -316,7 +334,7 @@ internal partial class Module1
             entry[2] = symbol.i32XPos;
             entry[3] = symbol.i32MinWidth;
         }
-        *(int*)ppsMusicSymbolData = (int)buffer;
+        *ppsMusicSymbolData = buffer;
         *i32SymbolCount = count;
         return 1;
     }
@@ -327,11 +345,11 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ReleaseMusicSymbolData(C_MidiSheetWrapper* wrapper, S_MusicSymbol** ppsMusicSymbolData)
     {
-        uint data = (uint)(*(int*)ppsMusicSymbolData);
+        nuint data = (nuint)(*ppsMusicSymbolData);
         if (data != 0) {
             FreeArray((void*)data);
         }
-        *(int*)ppsMusicSymbolData = 0;
+        *ppsMusicSymbolData = null;
     }
 
     /// <summary>
@@ -345,16 +363,24 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// The counterpart of DelWrapper: allocates and constructs a wrapper and hands it to the caller.
+    /// </summary>
+    internal static unsafe void NewWrapper(I_MidiSheetWrapper** ppObj)
+    {
+        *ppObj = (I_MidiSheetWrapper*)ConstructWrapper((C_MidiSheetWrapper*)@new((uint)sizeof(C_MidiSheetWrapper)));
+    }
+
+    /// <summary>
     /// Deletes the object and clears the caller's pointer. A null pointer-to-pointer or a null
     /// object is ignored.
     /// </summary>
     internal static unsafe void DelWrapper(I_MidiSheetWrapper** ppObj)
     {
         if (ppObj != null) {
-            uint obj = (uint)(*(int*)ppObj);
+            nuint obj = (nuint)(*ppObj);
             if (obj != 0) {
                 delete((void*)obj);
-                *(int*)ppObj = 0;
+                *ppObj = null;
             }
         }
     }
@@ -395,7 +421,7 @@ internal partial class Module1
         *(int*)postDllMain = 0;
         *(int*)postDllMain = AfxIsModuleDll();
         HINSTANCE__* instance = AfxGetInstanceHandleHelper();
-        *(int*)((nint)postDllMain + 4) = (int)instance;
+        *(HINSTANCE__**)((nint)postDllMain + 4) = instance;
         if (*(int*)postDllMain != 0) {
             InternalDllMain(instance, 1u, null);
         }
@@ -755,7 +781,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// 128 bytes hold 32 four-byte function pointers, which is why the size is 32. The table
+    /// The table holds 32 function pointers, which is why the size is 32. The table
     /// pointer is stored encoded, so it must be decoded before use. Begin and end start out equal,
     /// which means the list is empty.
     /// </summary>
@@ -765,7 +791,7 @@ internal partial class Module1
         bool expected = true;
         int result = 0;
         if (InitializeLock() == expected) {
-            IntPtr table = Marshal.AllocHGlobal(128);
+            IntPtr table = Marshal.AllocHGlobal(32 * sizeof(void*));
             ct = (delegate*<void>*)_encode_pointer(table.ToPointer());
             cu = ct;
             cs = 32u;
@@ -775,7 +801,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same layout as the process-wide table: 32 slots in 128 bytes. Unlike that table, this one
+    /// Same layout as the process-wide table: 32 pointer slots. Unlike that table, this one
     /// returns 1 even when the lock could not be set up.
     /// </summary>
     [DebuggerStepThrough]
@@ -783,7 +809,7 @@ internal partial class Module1
     {
         bool expected = true;
         if (InitializeLock() == expected) {
-            IntPtr table = Marshal.AllocHGlobal(128);
+            IntPtr table = Marshal.AllocHGlobal(32 * sizeof(void*));
             __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(table.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;
@@ -811,4 +837,341 @@ internal partial class Module1
         functionPointer = methodHandle.GetFunctionPointer();
         return (delegate*<void*>)((void*)functionPointer);
     }
+
+    [FixedAddressValueType]
+    internal static bool ci;
+    [FixedAddressValueType]
+    internal static bool ck;
+    [FixedAddressValueType]
+    internal static bool co;
+    [FixedAddressValueType]
+    internal static int cl;
+    [FixedAddressValueType]
+    internal static unsafe void* ct;
+    [FixedAddressValueType]
+    internal static unsafe void* cu;
+    [FixedAddressValueType]
+    internal static uint cs;
+    internal static uint __native_dllmain_reason = uint.MaxValue;
+    internal static uint __native_vcclrit_reason = uint.MaxValue;
+    internal static __enative_startup_state __native_startup_state;
+    internal static unsafe CMidiSheetWrapperApp* theApp;
+    internal static unsafe PostDllMain* postDllMain;
+    internal unsafe delegate int InitInstanceCallback(CMidiSheetWrapperApp* app);
+    // Kept alive here: MFC calls InitInstance through the native pointer made from it.
+    internal static readonly unsafe InitInstanceCallback initInstance = InitInstance;
+    // The module's variable initializers, as the compiler's table holds them: metadata tokens.
+    internal static readonly int[] variableInitializerTokens = Array.ConvertAll(new Action[] {
+        ResetDomainInitialized, ResetExitCallbackStarted, ResetIsDefaultDomain, ResetPerProcessState,
+        ResetNativeState, ResetPerAppDomainState, ResetVtablesState }, initializer => initializer.Method.MetadataToken);
+    internal static readonly unsafe void*[] perProcessInitializers = { };
+    internal static readonly unsafe void*[] nativeInitializers = { (delegate*<void>)&InitializeRawDllMain, (delegate*<void>)&InitializeApp, (delegate*<void>)&InitializePostDllMain };
+
+    /// <summary>
+    /// What the module constructor of a mixed-mode DLL does when the module is loaded.
+    /// </summary>
+    [ModuleInitializer]
+    internal static unsafe void InitializeModule()
+    {
+        b.LanguageSupport languageSupport;
+        ConstructLanguageSupport(&languageSupport);
+        try {
+            Initialize(&languageSupport);
+        } finally {
+            DestroyLanguageSupport(&languageSupport);
+        }
+    }
+
+    /// <summary>
+    /// The start-up steps in order. Each stores its failure text first, so that a failure names its step.
+    /// </summary>
+    internal static unsafe void ew(b.LanguageSupport* languageSupport)
+    {
+        SetStringHandle((s*)languageSupport, "The C++ module failed to load during vtable initialization.\n");
+        foreach (int token in variableInitializerTokens) {
+            ((delegate*<void>)ResolveMethodPointer((delegate*<void*>)token))();
+        }
+        if (NeedsInitialization()) {
+            InitializeDefaultAppDomain(languageSupport);
+        }
+        SetStringHandle((s*)languageSupport, "The C++ module failed to load during native initialization.\n");
+        nativeState = b.Progress.State.Started;
+        if (IsLoaderLockFree()) {
+            __native_startup_state = __enative_startup_state.__native_startup_state_initializing;
+            _initatexit_m();
+            RunInitializers(nativeInitializers);
+            __native_startup_state = __enative_startup_state.__native_startup_state_initialized;
+            ck = true;
+            co = true;
+        }
+        nativeState = b.Progress.State.Completed;
+        SetStringHandle((s*)languageSupport, "The C++ module failed to load during process initialization.\n");
+        perProcessState = b.Progress.State.Started;
+        RunInitializers(perProcessInitializers);
+        ci = true;
+        perProcessState = b.Progress.State.Completed;
+        SetStringHandle((s*)languageSupport, "The C++ module failed to load during appdomain initialization.\n");
+        perAppDomainState = b.Progress.State.Started;
+        _initatexit_app_domain();
+        domainInitialized = 1;
+        perAppDomainState = b.Progress.State.Completed;
+        InitializeUninitializer(languageSupport);
+    }
+
+    internal static unsafe void RunInitializers(void*[] initializers)
+    {
+        foreach (void* initializer in initializers) {
+            ((delegate*<void>)initializer)();
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ef()
+    {
+        return perProcessInitializers.Length != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool eg()
+    {
+        return nativeInitializers.Length != 0;
+    }
+
+    /// <summary>
+    /// Initializes the default domain by running KeepAliveCallback there; this process has only the
+    /// one domain for that.
+    /// </summary>
+    internal static unsafe void ei()
+    {
+        KeepAliveCallback(null);
+    }
+
+    internal static unsafe void ez()
+    {
+        DomainExitCallback(null);
+    }
+
+    /// <summary>
+    /// Constructs the application object and points its virtual InitInstance, which MFC calls on
+    /// attach, at InitInstance.
+    /// </summary>
+    internal static unsafe void InitializeApp()
+    {
+        theApp = (CMidiSheetWrapperApp*)@new((uint)sizeof(CMidiSheetWrapperApp));
+        ConstructWinApp((CWinApp*)theApp, null);
+        theApp->baseApp.initInstance = (void*)Marshal.GetFunctionPointerForDelegate(initInstance);
+        _atexit_m(&UninitializeApp);
+    }
+
+    internal static unsafe void UninitializeApp()
+    {
+        DestroyApp(theApp);
+    }
+
+    internal static unsafe void InitializePostDllMain()
+    {
+        postDllMain = ConstructPostDllMain((PostDllMain*)@new((uint)sizeof(PostDllMain)));
+        _atexit_m(&UninitializePostDllMain);
+    }
+
+    internal static unsafe void UninitializePostDllMain()
+    {
+        DestroyPostDllMain(postDllMain);
+    }
+
+    [DebuggerStepThrough]
+    internal static object fm()
+    {
+        ValueType handle = GetLockObjectHandle();
+        return handle == null ? null : ((GCHandle)handle).Target;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void fl(object lockObject)
+    {
+        lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(lockObject)).ToPointer();
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void fn()
+    {
+        ValueType handle = GetLockObjectHandle();
+        if (handle != null) {
+            ((GCHandle)handle).Free();
+            lockHandle = null;
+        }
+    }
+
+    /// <summary>
+    /// Appends an encoded entry to the process-wide exit table under the lock, doubling the table
+    /// when its slots are full. Returns 1 on success.
+    /// </summary>
+    internal static unsafe int _atexit_m(delegate*<void> function)
+    {
+        int result = 0;
+        if (EnterLock()) {
+            try {
+                void** begin = (void**)_decode_pointer(ct);
+                void** end = (void**)_decode_pointer(cu);
+                if (cs <= (uint)(end - begin)) {
+                    begin = (void**)Marshal.ReAllocHGlobal((IntPtr)begin, (IntPtr)(2 * cs * sizeof(void*))).ToPointer();
+                    end = begin + cs;
+                    cs *= 2;
+                    ct = _encode_pointer(begin);
+                }
+                *end++ = _encode_pointer(function);
+                cu = _encode_pointer(end);
+                result = 1;
+            } finally {
+                ExitLock();
+            }
+        }
+        return result;
+    }
+
+    internal static unsafe void _exit_callback()
+    {
+        RunExitTable(ref ct, ref cu);
+    }
+
+    internal static unsafe void _app_exit_callback()
+    {
+        RunExitTable(ref __onexitbegin_app_domain, ref __onexitend_app_domain);
+    }
+
+    /// <summary>
+    /// Runs a table's entries newest first, each once, then frees the table and gives back the lock
+    /// reference that its _initatexit_* took.
+    /// </summary>
+    internal static unsafe void RunExitTable(ref void* encodedBegin, ref void* encodedEnd)
+    {
+        void** begin = (void**)_decode_pointer(encodedBegin);
+        void** end = (void**)_decode_pointer(encodedEnd);
+        if (begin == null) {
+            return;
+        }
+        while (--end >= begin) {
+            void* entry = *end;
+            if (entry != _encoded_null()) {
+                *end = _encoded_null();
+                ((delegate*<void>)_decode_pointer(entry))();
+            }
+        }
+        Marshal.FreeHGlobal((IntPtr)begin);
+        encodedBegin = _encoded_null();
+        encodedEnd = _encoded_null();
+        ReleaseLockReference();
+    }
+}
+
+internal enum __enative_startup_state
+{
+    __native_startup_state_uninitialized,
+    __native_startup_state_initializing,
+    __native_startup_state_initialized,
+}
+
+/// <summary>
+/// The interface that the native caller holds. Its virtual table pointer fills the 4 bytes at 0 of
+/// the 32-bit layout that the code's byte offsets read.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct I_MidiSheetWrapper { }
+
+/// <summary>
+/// The implementation of I_MidiSheetWrapper: a 32-bit GCHandle slot for the sheet at byte 4 and two
+/// ints at 8 and 12.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct C_MidiSheetWrapper { }
+
+internal struct S_MusicSymbol
+{
+    internal int i32StartTime;
+    internal int i32EndTime;
+    internal int i32XPos;
+    internal int i32MinWidth;
+}
+
+/// <summary>
+/// A 32-bit GCHandle slot holding a string.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct s { }
+
+/// <summary>
+/// A 32-bit GCHandle slot holding a sheet.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct c { }
+
+/// <summary>
+/// The part of MFC's application object that the host reads: the virtual InitInstance that attach
+/// calls, and how often the base InitInstance ran.
+/// </summary>
+internal unsafe struct CWinApp
+{
+    internal void* initInstance;
+    internal int initInstanceCalls;
+}
+
+internal struct CMidiSheetWrapperApp
+{
+    internal CWinApp baseApp;
+}
+
+/// <summary>
+/// An int at 0 that says whether the module is a DLL, the instance handle at 4.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct PostDllMain { }
+
+internal struct PostRawDllMain { }
+
+internal struct HINSTANCE__ { }
+
+internal struct _EXCEPTION_POINTERS { }
+
+internal struct CObject { }
+
+internal struct CDumpContext { }
+
+internal struct CArchive { }
+
+namespace ATL
+{
+    internal struct d { }
+
+    internal struct o { }
+
+    internal struct IAtlStringMgr { }
+}
+
+namespace b
+{
+    internal class Progress
+    {
+        internal enum State
+        {
+            NotStarted,
+            Started,
+            Completed,
+        }
+    }
+
+    /// <summary>
+    /// Holds the handle slot of the start-up's error message at offset 0.
+    /// </summary>
+    internal struct LanguageSupport
+    {
+        internal s errorMessage;
+    }
+
+    internal class ThisModule { }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
 }
