@@ -26,7 +26,11 @@ struct CWinApp *ConstructWinApp(struct CWinApp *app, const char *appName)
     return app;
 }
 
-int InitWinApp(struct CWinApp *app) { return ++app->initInstanceCalls > 0; }
+int InitWinApp(struct CWinApp *app)
+{
+    app->initInstanceCalls++;
+    return 1;
+}
 
 void DestroyWinApp(struct CWinApp *app)
 {
