@@ -39,7 +39,7 @@ public unsafe class WrapperTests
         string bmp = Path.GetFullPath("drawn.bmp"), missing = Path.GetFullPath("missing.bmp");
         File.Delete(bmp);
         Assert.Equal(1, Draw(wrapper, bmp, 1, 2));
-        Assert.Equal("BM", new string(new[] { (char)File.ReadAllBytes(bmp)[0], (char)File.ReadAllBytes(bmp)[1] }));
+        Assert.StartsWith("BM", File.ReadAllText(bmp));
         Assert.Equal(0, Draw(wrapper, missing, 3));
         Assert.False(File.Exists(missing));
     }
