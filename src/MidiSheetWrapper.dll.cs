@@ -488,7 +488,7 @@ internal partial class Module1
     internal static bool NeedsInitialization()
     {
         int result;
-        if (((byte)(ef() ? 1 : 0) != 0 && !ci) || ((byte)(eg() ? 1 : 0) != 0 && !ck && (int)(__native_startup_state - __enative_startup_state.__native_startup_state_uninitialized) == 0)) {
+        if (((byte)(HasPerProcessInitializers() ? 1 : 0) != 0 && !ci) || ((byte)(HasNativeInitializers() ? 1 : 0) != 0 && !ck && (int)(__native_startup_state - __enative_startup_state.__native_startup_state_uninitialized) == 0)) {
             result = 1;
         }
         else {
@@ -535,7 +535,7 @@ internal partial class Module1
     internal static unsafe void InitializeDefaultAppDomain(b.LanguageSupport* languageSupport)
     {
         SetStringHandle((s*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        ei();
+        InitializeDefaultDomain();
     }
 
     [DebuggerStepThrough]
@@ -580,7 +580,7 @@ internal partial class Module1
             bool isLastReference = Interlocked.Decrement(ref cl) == 0;
             _app_exit_callback();
             if (isLastReference) {
-                ez();
+                UninitializeDefaultDomain();
             }
         }
     }
@@ -597,7 +597,7 @@ internal partial class Module1
             bool isLastReference = ((byte)(Interlocked.Decrement(ref cl) == 0 ? 1 : 0) != 0);
             RunAppExitCallback();
             if (isLastReference) {
-                ez();
+                UninitializeDefaultDomain();
             }
         }
         catch (Exception exception) {
@@ -626,7 +626,7 @@ internal partial class Module1
                 Interlocked.Increment(ref cl);
                 referenceAdded = true;
             }
-            ew(languageSupport);
+            RunStartupSteps(languageSupport);
         }
         catch (Exception exception) {
             if (referenceAdded) {
@@ -710,7 +710,7 @@ internal partial class Module1
     internal static bool IsLockCreated()
     {
         int result;
-        if (fm() != null) {
+        if (GetLockObject() != null) {
             result = 1;
         }
         else {
@@ -729,7 +729,7 @@ internal partial class Module1
         if (!IsLockCreated()) {
             object lockObject = new object();
             lockHandle = null;
-            fl(lockObject);
+            SetLockObject(lockObject);
             lockRefCount = 0;
         }
         lockRefCount++;
@@ -741,7 +741,7 @@ internal partial class Module1
     {
         bool entered = false;
         if (IsLockCreated()) {
-            Monitor.Enter(fm());
+            Monitor.Enter(GetLockObject());
             entered = true;
         }
         return entered;
@@ -753,7 +753,7 @@ internal partial class Module1
     {
         bool exited = false;
         if (IsLockCreated()) {
-            Monitor.Exit(fm());
+            Monitor.Exit(GetLockObject());
             exited = true;
         }
         return exited;
@@ -776,7 +776,7 @@ internal partial class Module1
     {
         lockRefCount--;
         if (lockRefCount == 0) {
-            fn();
+            FreeLockObject();
         }
     }
 
@@ -885,7 +885,7 @@ internal partial class Module1
     /// <summary>
     /// The start-up steps in order. Each stores its failure text first, so that a failure names its step.
     /// </summary>
-    internal static unsafe void ew(b.LanguageSupport* languageSupport)
+    internal static unsafe void RunStartupSteps(b.LanguageSupport* languageSupport)
     {
         SetStringHandle((s*)languageSupport, "The C++ module failed to load during vtable initialization.\n");
         foreach (int token in variableInitializerTokens) {
@@ -926,13 +926,13 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ef()
+    internal static unsafe bool HasPerProcessInitializers()
     {
         return perProcessInitializers.Length != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool eg()
+    internal static unsafe bool HasNativeInitializers()
     {
         return nativeInitializers.Length != 0;
     }
@@ -941,12 +941,12 @@ internal partial class Module1
     /// Initializes the default domain by running KeepAliveCallback there; this process has only the
     /// one domain for that.
     /// </summary>
-    internal static unsafe void ei()
+    internal static unsafe void InitializeDefaultDomain()
     {
         KeepAliveCallback(null);
     }
 
-    internal static unsafe void ez()
+    internal static unsafe void UninitializeDefaultDomain()
     {
         DomainExitCallback(null);
     }
@@ -980,20 +980,20 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static object fm()
+    internal static object GetLockObject()
     {
         ValueType handle = GetLockObjectHandle();
         return handle == null ? null : ((GCHandle)handle).Target;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void fl(object lockObject)
+    internal static unsafe void SetLockObject(object lockObject)
     {
         lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(lockObject)).ToPointer();
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void fn()
+    internal static unsafe void FreeLockObject()
     {
         ValueType handle = GetLockObjectHandle();
         if (handle != null) {
