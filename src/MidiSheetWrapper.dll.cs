@@ -488,7 +488,7 @@ internal partial class Module1
     internal static bool NeedsInitialization()
     {
         int result;
-        if (((byte)(HasPerProcessInitializers() ? 1 : 0) != 0 && !ci) || ((byte)(HasNativeInitializers() ? 1 : 0) != 0 && !ck && (int)(__native_startup_state - __enative_startup_state.__native_startup_state_uninitialized) == 0)) {
+        if (((byte)(HasPerProcessInitializers() ? 1 : 0) != 0 && !perProcessInitialized) || ((byte)(HasNativeInitializers() ? 1 : 0) != 0 && !nativeInitialized && (int)(__native_startup_state - __enative_startup_state.__native_startup_state_uninitialized) == 0)) {
             result = 1;
         }
         else {
@@ -557,13 +557,13 @@ internal partial class Module1
     internal static unsafe int DomainExitCallback(void* cookie)
     {
         _exit_callback();
-        ci = false;
-        if (co) {
+        perProcessInitialized = false;
+        if (performedNativeStartup) {
             _cexit();
             __native_startup_state = __enative_startup_state.__native_startup_state_uninitialized;
-            co = false;
+            performedNativeStartup = false;
         }
-        ck = false;
+        nativeInitialized = false;
         return 0;
     }
 
@@ -577,7 +577,7 @@ internal partial class Module1
     internal static void DomainUnload(object source, EventArgs arguments)
     {
         if (domainInitialized != 0 && Interlocked.Exchange(ref exitCallbackStarted, 1) == 0) {
-            bool isLastReference = Interlocked.Decrement(ref cl) == 0;
+            bool isLastReference = Interlocked.Decrement(ref moduleRefCount) == 0;
             _app_exit_callback();
             if (isLastReference) {
                 UninitializeDefaultDomain();
@@ -594,7 +594,7 @@ internal partial class Module1
     internal static unsafe void Cleanup(b.LanguageSupport* languageSupport, Exception innerException)
     {
         try {
-            bool isLastReference = ((byte)(Interlocked.Decrement(ref cl) == 0 ? 1 : 0) != 0);
+            bool isLastReference = ((byte)(Interlocked.Decrement(ref moduleRefCount) == 0 ? 1 : 0) != 0);
             RunAppExitCallback();
             if (isLastReference) {
                 UninitializeDefaultDomain();
@@ -623,7 +623,7 @@ internal partial class Module1
             RuntimeHelpers.PrepareConstrainedRegions();
             try {
             } finally {
-                Interlocked.Increment(ref cl);
+                Interlocked.Increment(ref moduleRefCount);
                 referenceAdded = true;
             }
             RunStartupSteps(languageSupport);
@@ -792,9 +792,9 @@ internal partial class Module1
         int result = 0;
         if (InitializeLock() == expected) {
             IntPtr table = Marshal.AllocHGlobal(32 * sizeof(void*));
-            ct = (delegate*<void>*)_encode_pointer(table.ToPointer());
-            cu = ct;
-            cs = 32u;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(table.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32u;
             result = 1;
         }
         return result;
@@ -839,19 +839,19 @@ internal partial class Module1
     }
 
     [FixedAddressValueType]
-    internal static bool ci;
+    internal static bool perProcessInitialized;
     [FixedAddressValueType]
-    internal static bool ck;
+    internal static bool nativeInitialized;
     [FixedAddressValueType]
-    internal static bool co;
+    internal static bool performedNativeStartup;
     [FixedAddressValueType]
-    internal static int cl;
+    internal static int moduleRefCount;
     [FixedAddressValueType]
-    internal static unsafe void* ct;
+    internal static unsafe void* __onexitbegin_m;
     [FixedAddressValueType]
-    internal static unsafe void* cu;
+    internal static unsafe void* __onexitend_m;
     [FixedAddressValueType]
-    internal static uint cs;
+    internal static uint __exit_list_size_m;
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static uint __native_vcclrit_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
@@ -901,14 +901,14 @@ internal partial class Module1
             _initatexit_m();
             RunInitializers(nativeInitializers);
             __native_startup_state = __enative_startup_state.__native_startup_state_initialized;
-            ck = true;
-            co = true;
+            nativeInitialized = true;
+            performedNativeStartup = true;
         }
         nativeState = b.Progress.State.Completed;
         SetStringHandle((s*)languageSupport, "The C++ module failed to load during process initialization.\n");
         perProcessState = b.Progress.State.Started;
         RunInitializers(perProcessInitializers);
-        ci = true;
+        perProcessInitialized = true;
         perProcessState = b.Progress.State.Completed;
         SetStringHandle((s*)languageSupport, "The C++ module failed to load during appdomain initialization.\n");
         perAppDomainState = b.Progress.State.Started;
@@ -1011,16 +1011,16 @@ internal partial class Module1
         int result = 0;
         if (EnterLock()) {
             try {
-                void** begin = (void**)_decode_pointer(ct);
-                void** end = (void**)_decode_pointer(cu);
-                if (cs <= (uint)(end - begin)) {
-                    begin = (void**)Marshal.ReAllocHGlobal((IntPtr)begin, (IntPtr)(2 * cs * sizeof(void*))).ToPointer();
-                    end = begin + cs;
-                    cs *= 2;
-                    ct = _encode_pointer(begin);
+                void** begin = (void**)_decode_pointer(__onexitbegin_m);
+                void** end = (void**)_decode_pointer(__onexitend_m);
+                if (__exit_list_size_m <= (uint)(end - begin)) {
+                    begin = (void**)Marshal.ReAllocHGlobal((IntPtr)begin, (IntPtr)(2 * __exit_list_size_m * sizeof(void*))).ToPointer();
+                    end = begin + __exit_list_size_m;
+                    __exit_list_size_m *= 2;
+                    __onexitbegin_m = _encode_pointer(begin);
                 }
                 *end++ = _encode_pointer(function);
-                cu = _encode_pointer(end);
+                __onexitend_m = _encode_pointer(end);
                 result = 1;
             } finally {
                 ExitLock();
@@ -1031,7 +1031,7 @@ internal partial class Module1
 
     internal static unsafe void _exit_callback()
     {
-        RunExitTable(ref ct, ref cu);
+        RunExitTable(ref __onexitbegin_m, ref __onexitend_m);
     }
 
     internal static unsafe void _app_exit_callback()

@@ -13,7 +13,7 @@ public unsafe class ModuleTests
     [Fact]
     public void FirstUseStartsTheModule()
     {
-        Assert.Equal(1, Module1.cl);
+        Assert.Equal(1, Module1.moduleRefCount);
         Assert.Equal(1, Module1.domainInitialized);
         Assert.Equal(__enative_startup_state.__native_startup_state_initialized, Module1.__native_startup_state);
         Assert.True(Module1.theApp != null);
@@ -34,8 +34,8 @@ public unsafe class ModuleTests
             Assert.Equal(42, ran.Count);
             Assert.Equal("last", ran[0]);
             Assert.Equal("first", ran[41]);
-            Assert.Equal(0, Module1.cl);
-            Assert.False(Module1.ci || Module1.ck || Module1.co);
+            Assert.Equal(0, Module1.moduleRefCount);
+            Assert.False(Module1.perProcessInitialized || Module1.nativeInitialized || Module1.performedNativeStartup);
             Assert.Equal(__enative_startup_state.__native_startup_state_uninitialized, Module1.__native_startup_state);
 
             Module1.DomainUnload(null, EventArgs.Empty);
