@@ -42,7 +42,7 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ATL.d* ConstructString(ATL.d* p0, char* p1);
+    public static extern unsafe ATL.CStringT* ConstructString(ATL.CStringT* p0, char* p1);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -50,7 +50,7 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ATL.o* ConstructStringData(ATL.o* p0, ATL.IAtlStringMgr* p1);
+    public static extern unsafe ATL.CSimpleStringT* ConstructStringData(ATL.CSimpleStringT* p0, ATL.IAtlStringMgr* p1);
     [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -58,15 +58,15 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* GetStringBuffer(ATL.o* p0, int p1);
+    public static extern unsafe sbyte* GetStringBuffer(ATL.CSimpleStringT* p0, int p1);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void ReleaseStringData(ATL.o* p0);
+    public static extern unsafe void ReleaseStringData(ATL.CSimpleStringT* p0);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestroyString(ATL.d* p0);
+    public static extern unsafe void DestroyString(ATL.CStringT* p0);
     [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -180,7 +180,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe C_MidiSheetWrapper* ConstructWrapper(C_MidiSheetWrapper* wrapper)
     {
-        AllocateStringHandle((s*)((nint)wrapper + 4));
+        AllocateStringHandle((StringHandle*)((nint)wrapper + 4));
         *(int*)((nint)wrapper + 8) = 0;
         *(int*)((nint)wrapper + 12) = 0;
         return wrapper;
@@ -192,7 +192,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DestroyWrapper(C_MidiSheetWrapper* wrapper)
     {
-        c* handleSlot = (c*)((nint)wrapper + 4);
+        SheetHandle* handleSlot = (SheetHandle*)((nint)wrapper + 4);
         IntPtr handlePtr = new IntPtr(*(int*)handleSlot);
         GCHandle handle = (GCHandle)handlePtr;
         handle.Free();
@@ -386,7 +386,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandle(c* handleSlot)
+    internal static unsafe void FreeHandle(SheetHandle* handleSlot)
     {
         IntPtr handlePtr = (IntPtr)(*(int*)handleSlot);
         GCHandle handle = (GCHandle)handlePtr;
@@ -534,14 +534,14 @@ internal partial class Module1
 
     internal static unsafe void InitializeDefaultAppDomain(b.LanguageSupport* languageSupport)
     {
-        SetStringHandle((s*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultDomain();
     }
 
     [DebuggerStepThrough]
     internal static unsafe void InitializeUninitializer(b.LanguageSupport* languageSupport)
     {
-        SetStringHandle((s*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
+        SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
         RegisterDomainUnload(new EventHandler(DomainUnload));
     }
 
@@ -619,7 +619,7 @@ internal partial class Module1
         bool referenceAdded = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try {
-            SetStringHandle((s*)languageSupport, "The C++ module failed to load.\n");
+            SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try {
             } finally {
@@ -634,32 +634,32 @@ internal partial class Module1
             }
             // The message is whatever stage text was stored last, so it names the step that
             // failed.
-            ThrowModuleLoadException(GetStringHandle((s*)languageSupport), exception);
+            ThrowModuleLoadException(GetStringHandle((StringHandle*)languageSupport), exception);
         }
         catch {
             if (referenceAdded) {
                 Cleanup(languageSupport, null);
             }
-            ThrowModuleLoadException(GetStringHandle((s*)languageSupport), (Exception)null);
+            ThrowModuleLoadException(GetStringHandle((StringHandle*)languageSupport), (Exception)null);
         }
     }
 
     internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* languageSupport)
     {
-        AllocateStringHandle((s*)languageSupport);
+        AllocateStringHandle((StringHandle*)languageSupport);
         return languageSupport;
     }
 
     internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* languageSupport)
     {
-        FreeStringHandle((s*)languageSupport);
+        FreeStringHandle((StringHandle*)languageSupport);
     }
 
     /// <summary>
     /// Allocates a handle with an empty target. FreeStringHandle must be called to release it.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe s* AllocateStringHandle(s* stringHandle)
+    internal static unsafe StringHandle* AllocateStringHandle(StringHandle* stringHandle)
     {
         IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
         *(int*)stringHandle = (int)handlePtr;
@@ -667,7 +667,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeStringHandle(s* stringHandle)
+    internal static unsafe void FreeStringHandle(StringHandle* stringHandle)
     {
         IntPtr handlePtr = (IntPtr)(*(int*)stringHandle);
         GCHandle handle = (GCHandle)handlePtr;
@@ -680,7 +680,7 @@ internal partial class Module1
     /// step that failed.
     /// </summary>
     [DebuggerStepThrough]
-    internal static unsafe s* SetStringHandle(s* stringHandle, string value)
+    internal static unsafe StringHandle* SetStringHandle(StringHandle* stringHandle, string value)
     {
         IntPtr handlePtr = (IntPtr)(*(int*)stringHandle);
         GCHandle handle = (GCHandle)handlePtr;
@@ -688,7 +688,7 @@ internal partial class Module1
         return stringHandle;
     }
 
-    internal static unsafe string GetStringHandle(s* stringHandle)
+    internal static unsafe string GetStringHandle(StringHandle* stringHandle)
     {
         IntPtr handlePtr = (IntPtr)(*(int*)stringHandle);
         GCHandle handle = (GCHandle)handlePtr;
@@ -887,14 +887,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void RunStartupSteps(b.LanguageSupport* languageSupport)
     {
-        SetStringHandle((s*)languageSupport, "The C++ module failed to load during vtable initialization.\n");
+        SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load during vtable initialization.\n");
         foreach (int token in variableInitializerTokens) {
             ((delegate*<void>)ResolveMethodPointer((delegate*<void*>)token))();
         }
         if (NeedsInitialization()) {
             InitializeDefaultAppDomain(languageSupport);
         }
-        SetStringHandle((s*)languageSupport, "The C++ module failed to load during native initialization.\n");
+        SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load during native initialization.\n");
         nativeState = b.Progress.State.Started;
         if (IsLoaderLockFree()) {
             __native_startup_state = __enative_startup_state.__native_startup_state_initializing;
@@ -905,12 +905,12 @@ internal partial class Module1
             performedNativeStartup = true;
         }
         nativeState = b.Progress.State.Completed;
-        SetStringHandle((s*)languageSupport, "The C++ module failed to load during process initialization.\n");
+        SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load during process initialization.\n");
         perProcessState = b.Progress.State.Started;
         RunInitializers(perProcessInitializers);
         perProcessInitialized = true;
         perProcessState = b.Progress.State.Completed;
-        SetStringHandle((s*)languageSupport, "The C++ module failed to load during appdomain initialization.\n");
+        SetStringHandle((StringHandle*)languageSupport, "The C++ module failed to load during appdomain initialization.\n");
         perAppDomainState = b.Progress.State.Started;
         _initatexit_app_domain();
         domainInitialized = 1;
@@ -1097,13 +1097,13 @@ internal struct S_MusicSymbol
 /// A 32-bit GCHandle slot holding a string.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct s { }
+internal struct StringHandle { }
 
 /// <summary>
 /// A 32-bit GCHandle slot holding a sheet.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct c { }
+internal struct SheetHandle { }
 
 /// <summary>
 /// The part of MFC's application object that the host reads: the virtual InitInstance that attach
@@ -1140,9 +1140,9 @@ internal struct CArchive { }
 
 namespace ATL
 {
-    internal struct d { }
+    internal struct CStringT { }
 
-    internal struct o { }
+    internal struct CSimpleStringT { }
 
     internal struct IAtlStringMgr { }
 }
@@ -1164,7 +1164,7 @@ namespace b
     /// </summary>
     internal struct LanguageSupport
     {
-        internal s errorMessage;
+        internal StringHandle errorMessage;
     }
 
     internal class ThisModule { }
