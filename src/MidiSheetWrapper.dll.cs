@@ -42,7 +42,7 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ATL.CStringT* ConstructString(ATL.CStringT* p0, char* p1);
+    public static extern unsafe ATL.CStringT* ConstructString(ATL.CStringT* str, char* text);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -50,55 +50,55 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe ATL.CSimpleStringT* ConstructStringData(ATL.CSimpleStringT* p0, ATL.IAtlStringMgr* p1);
+    public static extern unsafe ATL.CSimpleStringT* ConstructStringData(ATL.CSimpleStringT* str, ATL.IAtlStringMgr* stringManager);
     [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* @new(uint p0);
+    public static extern unsafe void* @new(uint size);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* GetStringBuffer(ATL.CSimpleStringT* p0, int p1);
+    public static extern unsafe sbyte* GetStringBuffer(ATL.CSimpleStringT* str, int minLength);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void ReleaseStringData(ATL.CSimpleStringT* p0);
+    public static extern unsafe void ReleaseStringData(ATL.CSimpleStringT* str);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestroyString(ATL.CStringT* p0);
+    public static extern unsafe void DestroyString(ATL.CStringT* str);
     [DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* AllocateArray(uint p0);
+    public static extern unsafe void* AllocateArray(uint size);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void OutputDebugStringA(sbyte* p0);
+    public static extern unsafe void OutputDebugStringA(sbyte* text);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int InitWinApp(CWinApp* p0);
+    public static extern unsafe int InitWinApp(CWinApp* app);
     [DllImport("libc", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void FreeArray(void* p0);
+    public static extern unsafe void FreeArray(void* array);
     [DllImport("libc", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void delete(void* p0);
+    public static extern unsafe void delete(void* obj);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestroyWinApp(CWinApp* p0);
+    public static extern unsafe void DestroyWinApp(CWinApp* app);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe CWinApp* ConstructWinApp(CWinApp* p0, sbyte* p1);
+    public static extern unsafe CWinApp* ConstructWinApp(CWinApp* app, sbyte* appName);
     [DllImport("winhost", CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int InternalDllMain(HINSTANCE__* p0, uint p1, void* p2);
+    public static extern unsafe int InternalDllMain(HINSTANCE__* instance, uint reason, void* reserved);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -110,45 +110,45 @@ internal partial class Module1
     [DllImport("winhost", CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int RawDllMain(HINSTANCE__* p0, uint p1, void* p2);
+    public static extern unsafe int RawDllMain(HINSTANCE__* instance, uint reason, void* reserved);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _getFiberPtrId();
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void _amsg_exit(int p0);
+    public static extern void _amsg_exit(int errorNumber);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void __security_init_cookie();
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void Sleep(uint p0);
-    public static void ThrowModuleLoadException(string p0, Exception p1)
+    public static extern void Sleep(uint milliseconds);
+    public static void ThrowModuleLoadException(string message, Exception innerException)
     {
-        throw new Exception(p0, p1);
+        throw new Exception(message, innerException);
     }
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ThrowModuleLoadException(string p0);
+    public static extern void ThrowModuleLoadException(string message);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ThrowModuleLoadFailure();
-    public static void ThrowNestedModuleLoadException(Exception p0, Exception p1)
+    public static void ThrowNestedModuleLoadException(Exception primaryException, Exception nestedException)
     {
-        throw new AggregateException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", Array.FindAll(new[] { p0, p1 }, exception => exception != null));
+        throw new AggregateException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", Array.FindAll(new[] { primaryException, nestedException }, exception => exception != null));
     }
     /// <summary>
     /// Mono raises no DomainUnload for the default domain at exit, so the handler also runs at
     /// process exit; DomainUnload does its work only once.
     /// </summary>
-    public static void RegisterDomainUnload(EventHandler p0)
+    public static void RegisterDomainUnload(EventHandler handler)
     {
-        AppDomain.CurrentDomain.DomainUnload += p0;
-        AppDomain.CurrentDomain.ProcessExit += p0;
+        AppDomain.CurrentDomain.DomainUnload += handler;
+        AppDomain.CurrentDomain.ProcessExit += handler;
     }
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -157,7 +157,7 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+    public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -165,11 +165,11 @@ internal partial class Module1
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* _encode_pointer(void* p0);
+    public static extern unsafe void* _encode_pointer(void* pointer);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* _decode_pointer(void* p0);
+    public static extern unsafe void* _decode_pointer(void* pointer);
     [DllImport("winhost", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
