@@ -214,7 +214,7 @@ internal partial class Module1
         sheet = (MidiSheetMusic.SheetMusicCalledForVC)sourceHandle.Target;
         targetPtr = new IntPtr(*(int*)((nint)wrapper + 4));
         targetHandle = (GCHandle)targetPtr;
-        targetHandle.Target = (object)sheet;
+        targetHandle.Target = sheet;
         *(int*)((nint)wrapper + 8) = *(int*)((nint)other + 8);
         *(int*)((nint)wrapper + 12) = *(int*)((nint)other + 12);
         return wrapper;
@@ -252,7 +252,7 @@ internal partial class Module1
         writePtr = (IntPtr)(*(int*)((nint)wrapper + 4));
         GCHandle readHandle;
         GCHandle writeHandle = (GCHandle)writePtr;
-        writeHandle.Target = (object)sheet;
+        writeHandle.Target = sheet;
         readPtr = (IntPtr)(*(int*)((nint)wrapper + 4));
         readHandle = (GCHandle)readPtr;
         int result;
@@ -271,7 +271,7 @@ internal partial class Module1
     internal static unsafe int OutputTrackBmp(C_MidiSheetWrapper* wrapper, sbyte* lpstrPath, int* pi32Tracks, int i32TrackCount)
     {
         int index;
-        List<int> tracks = new List<int>(new List<int>());
+        List<int> tracks = new List<int>();
         if (pi32Tracks != null) {
             index = 0;
             if (0 < i32TrackCount) {
@@ -301,7 +301,7 @@ internal partial class Module1
         if (handle.Target == null) {
             return 0;
         }
-        List<MidiSheetMusic.SMusicSymbol> symbols = new List<MidiSheetMusic.SMusicSymbol>(new List<MidiSheetMusic.SMusicSymbol>());
+        List<MidiSheetMusic.SMusicSymbol> symbols = new List<MidiSheetMusic.SMusicSymbol>();
         // The capacity is only a starting size. The list still grows when there are more than 100
         // symbols.
         symbols.Capacity = 100;
@@ -455,7 +455,7 @@ internal partial class Module1
 
     internal static unsafe void UninitializeRawDllMain()
     {
-        RawDllMain(default(HINSTANCE__*), 0u, (void*)0u);
+        RawDllMain(null, 0u, null);
     }
 
     /// <summary>
@@ -487,14 +487,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool NeedsInitialization()
     {
-        int result;
-        if (((byte)(HasPerProcessInitializers() ? 1 : 0) != 0 && !perProcessInitialized) || ((byte)(HasNativeInitializers() ? 1 : 0) != 0 && !nativeInitialized && (int)(__native_startup_state - __enative_startup_state.__native_startup_state_uninitialized) == 0)) {
-            result = 1;
-        }
-        else {
-            result = 0;
-        }
-        return (byte)result != 0;
+        return (HasPerProcessInitializers() && !perProcessInitialized) || (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__native_startup_state_uninitialized);
     }
 
     internal static void ResetDomainInitialized()
@@ -594,7 +587,7 @@ internal partial class Module1
     internal static unsafe void Cleanup(b.LanguageSupport* languageSupport, Exception innerException)
     {
         try {
-            bool isLastReference = ((byte)(Interlocked.Decrement(ref moduleRefCount) == 0 ? 1 : 0) != 0);
+            bool isLastReference = Interlocked.Decrement(ref moduleRefCount) == 0;
             RunAppExitCallback();
             if (isLastReference) {
                 UninitializeDefaultDomain();
@@ -640,7 +633,7 @@ internal partial class Module1
             if (referenceAdded) {
                 Cleanup(languageSupport, null);
             }
-            ThrowModuleLoadException(GetStringHandle((StringHandle*)languageSupport), (Exception)null);
+            ThrowModuleLoadException(GetStringHandle((StringHandle*)languageSupport), null);
         }
     }
 
@@ -709,14 +702,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockCreated()
     {
-        int result;
-        if (GetLockObject() != null) {
-            result = 1;
-        }
-        else {
-            result = 0;
-        }
-        return (byte)result != 0;
+        return GetLockObject() != null;
     }
 
     /// <summary>
@@ -788,9 +774,8 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe int _initatexit_m()
     {
-        bool expected = true;
         int result = 0;
-        if (InitializeLock() == expected) {
+        if (InitializeLock()) {
             IntPtr table = Marshal.AllocHGlobal(32 * sizeof(void*));
             __onexitbegin_m = (delegate*<void>*)_encode_pointer(table.ToPointer());
             __onexitend_m = __onexitbegin_m;
@@ -807,8 +792,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool expected = true;
-        if (InitializeLock() == expected) {
+        if (InitializeLock()) {
             IntPtr table = Marshal.AllocHGlobal(32 * sizeof(void*));
             __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(table.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
